@@ -42,5 +42,24 @@ namespace LGCLIENTSTARTLib
             this.Finalize();
             GC.SuppressFinalize(this);
         }
+
+        /// <summary>
+        /// Unadvises every sink helper from the connection point that Init found and releases it;
+        /// before Init there is no connection point and nothing to do.
+        /// </summary>
+        public void Finalize()
+        {
+            lock (this)
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_DLgClientStartEvents_SinkHelper helper in this.m_aEventSinkHelpers)
+                    {
+                        this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                }
+            }
+        }
     }
 }
