@@ -71,13 +71,16 @@ namespace Tests
             return s;
         }
 
-        private Socket Page(string key = "dGhlIHNhbXBsZSBub25jZQ==")
+        /// <summary>A web page's socket after its handshake, with the server's reply.</summary>
+        private Socket Page(out string reply)
         {
             var s = Connect();
-            Send(s, "GET / HTTP/1.1\r\nHost: 127.0.0.1\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Key: " + key + "\r\nSec-WebSocket-Version: 13\r\n\r\n");
-            ReadUntil(s, "\r\n\r\n");
+            Send(s, "GET /chat HTTP/1.1\r\nHost: 127.0.0.1\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\n\r\n");
+            reply = ReadUntil(s, "\r\n\r\n");
             return s;
         }
+
+        private Socket Page() => Page(out _);
 
         /// <summary>A masked client text frame, its header and payload apart.</summary>
         private static (byte[] Header, byte[] Payload) Frame(string text)
@@ -102,9 +105,7 @@ namespace Tests
         [Fact]
         public void HandshakeAnswersRfc6455SampleKey()
         {
-            var s = Connect();
-            Send(s, "GET /chat HTTP/1.1\r\nHost: 127.0.0.1\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\n\r\n");
-            var reply = ReadUntil(s, "\r\n\r\n");
+            var s = Page(out var reply);
             Assert.StartsWith("HTTP/1.1 101 ", reply);
             Assert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", reply);
             s.Close();
