@@ -48,12 +48,13 @@ namespace Tests
 
         private static void Send(Socket s, string text) => s.Send(Encoding.UTF8.GetBytes(text));
 
-        /// <summary>Reads until the text received contains expected, or the receive times out.</summary>
+        /// <summary>Reads until the text received contains expected, or 10 s have passed.</summary>
         private static string ReadUntil(Socket s, string expected)
         {
             var text = new StringBuilder();
             var buf = new byte[65536];
-            while (!text.ToString().Contains(expected))
+            var end = DateTime.Now.AddSeconds(10);
+            while (!text.ToString().Contains(expected) && DateTime.Now < end)
             {
                 int n = s.Receive(buf);
                 if (n == 0)
@@ -90,8 +91,10 @@ namespace Tests
             var header = new List<byte> { 0x81 };
             if (data.Length < 126)
                 header.Add((byte)(0x80 | data.Length));
-            else
+            else if (data.Length < 65536)
                 header.AddRange(new byte[] { 0x80 | 126, (byte)(data.Length >> 8), (byte)data.Length });
+            else
+                header.AddRange(new byte[] { 0x80 | 127, 0, 0, 0, 0, (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
             header.AddRange(mask);
             return (header.ToArray(), data.Select((b, i) => (byte)(b ^ mask[i % 4])).ToArray());
         }
@@ -135,6 +138,74 @@ namespace Tests
 
             client.Close();
             page.Close();
+        }
+
+        /// <summary>Reads exactly count bytes.</summary>
+        private static byte[] ReadBytes(Socket s, int count)
+        {
+            var buf = new byte[count];
+            for (int n = 0; n < count; )
+                n += s.Receive(buf, n, count - n, SocketFlags.None);
+            return buf;
+        }
+
+        [Fact]
+        public void FramesThatDoNotMatchOneReceiveReachTheClient()
+        {
+            var client = Client("pro", "long");
+            var page = Page();
+
+            // 64-bit length form
+            var text = new string('y', 70000);
+            SendFrame(page, "pro" + Sep + "long" + Sep + text);
+            Assert.Contains(text, ReadUntil(client, text));
+
+            // payload split after its first bytes
+            text = new string('z', 500);
+            var f = Frame("pro" + Sep + "long" + Sep + text);
+            page.Send(f.Header.Concat(f.Payload.Take(200)).ToArray());
+            Thread.Sleep(300);
+            page.Send(f.Payload.Skip(200).ToArray());
+            Assert.Contains(text, ReadUntil(client, text));
+
+            // two frames in one send
+            var first = Frame("pro" + Sep + "long" + Sep + "first;");
+            var second = Frame("pro" + Sep + "long" + Sep + "second;");
+            page.Send(first.Header.Concat(first.Payload).Concat(second.Header).Concat(second.Payload).ToArray());
+            Assert.Contains("first;second;", ReadUntil(client, "second;"));
+
+            client.Close();
+            page.Close();
+        }
+
+        [Fact]
+        public void LongMessagesReachThePageInTheShortestLengthForm()
+        {
+            var page = Page();
+            SendFrame(page, "pro" + Sep + "wide");
+            Thread.Sleep(300);
+
+            LocalWebSocketServer.SendMessageToWeb("pro", "wide", new string('a', 65535));
+            Assert.Equal(new byte[] { 0x81, 126, 0xFF, 0xFF }, ReadBytes(page, 4));
+            Assert.Equal(new string('a', 65535), Encoding.UTF8.GetString(ReadBytes(page, 65535)));
+
+            LocalWebSocketServer.SendMessageToWeb("pro", "wide", new string('b', 70000));
+            Assert.Equal(new byte[] { 0x81, 127, 0, 0, 0, 0, 0, 0x01, 0x11, 0x70 }, ReadBytes(page, 10));
+            Assert.Equal(new string('b', 70000), Encoding.UTF8.GetString(ReadBytes(page, 70000)));
+
+            page.Close();
+        }
+
+        [Fact]
+        public void AcceptGoesOnAfterConnectionsResetBeforeTheirAccept()
+        {
+            for (int i = 0; i < 30; i++)
+            {
+                var reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { LingerState = new LingerOption(true, 0) };
+                reset.Connect(IPAddress.Loopback, server.Port);
+                reset.Close();
+            }
+            Client("pro", "after").Close();
         }
 
         [Fact]

@@ -19,17 +19,20 @@ namespace SocketServer
         public GetMessage GetClientMsg { get; set; }
         private void LogTxt(string txt = "", Exception ex = null)
         {
-            var fname = System.Windows.Forms.Application.StartupPath + "/LogTxt.lg";
-            System.IO.File.AppendAllText(fname, "*****************"+ DateTime.Now.ToString("yyyyMMdd-HHmmss-fff")+ "*****************\r\n");
-            if (!string.IsNullOrEmpty(txt))
+            lock (this)
             {
-                System.IO.File.AppendAllText(fname, txt + "\r\n");
+                var fname = System.Windows.Forms.Application.StartupPath + "/LogTxt.lg";
+                System.IO.File.AppendAllText(fname, "*****************"+ DateTime.Now.ToString("yyyyMMdd-HHmmss-fff")+ "*****************\r\n");
+                if (!string.IsNullOrEmpty(txt))
+                {
+                    System.IO.File.AppendAllText(fname, txt + "\r\n");
+                }
+                if (ex != null)
+                {
+                    System.IO.File.AppendAllText(fname, ex.Message + "\r\n" + ex.StackTrace + "\r\n");
+                }
+                System.IO.File.AppendAllText(fname, "**********************************\r\n");
             }
-            if (ex != null)
-            {
-                System.IO.File.AppendAllText(fname, ex.Message + "\r\n" + ex.StackTrace + "\r\n");
-            }
-            System.IO.File.AppendAllText(fname, "**********************************\r\n");
         }
         public int StartServer()
         {
@@ -53,6 +56,7 @@ namespace SocketServer
                 if(port >= 15326)
                 {
                     LogTxt("端口15321~15325全部被占用");
+                    tcpServer.Close();
                     return -1;
                 }
                 LogTxt("服务绑定端口："+port.ToString());
@@ -100,7 +104,7 @@ namespace SocketServer
                     catch (Exception e)
                     {
                         LogTxt("", e);
-                        break;
+                        continue;
                     }
 
                 }
@@ -120,19 +124,27 @@ namespace SocketServer
             {
                 Socket activeClient = activeSocket as Socket;
 
-                SocketClient client = _socketClients[activeClient.RemoteEndPoint.ToString()];
+                SocketClient client;
+                lock (_socketClients)
+                {
+                    client = _socketClients[activeClient.RemoteEndPoint.ToString()];
+                }
                 int flag = 0;//0接受下一次 ；1全Masking_key
                 byte[] Masking_keyBuff = new byte[4];
+                byte[] rest = new byte[0];//上次接收中未处理的帧
                 while (true)
                 {
                     try
                     {
                         byte[] recByte = new byte[65536];
-                        int length = client.Socket.Receive(recByte);
+                        Buffer.BlockCopy(rest, 0, recByte, 0, rest.Length);
+                        int length = rest.Length > 0 ? rest.Length : client.Socket.Receive(recByte);
+                        rest = new byte[0];
                         if (recByte[0] == 136 && client.IsWeb)//断开连接
                         {
                             lock (_socketClients)
                             {
+                                client.Socket.Close();
                                 _socketClients.Remove(client.IpPort);
                             }
                             break;
@@ -182,12 +194,14 @@ namespace SocketServer
                             {
                                 lock (_socketClients)
                                 {
+                                    client.Socket.Close();
                                     _socketClients.Remove(client.IpPort);
                                 }
                                 break;
                             }
 
-                            var retValue = AnalyzeClientData(recByte, length, flag, Masking_keyBuff);
+                            var retValue = AnalyzeClientData(client.Socket, recByte, length, flag, Masking_keyBuff);
+                            rest = retValue.rest;
                             if (retValue.flag == 1)
                             {
                                 flag = 1;
@@ -216,7 +230,10 @@ namespace SocketServer
                                 }
                                 if (!haveModule)
                                 {
-                                    client.proModule.Add(new ProModule { proID = rets[0], moduleID = rets[1] });
+                                    lock (_socketClients)
+                                    {
+                                        client.proModule.Add(new ProModule { proID = rets[0], moduleID = rets[1] });
+                                    }
                                 }
                             }
                             if (rets.Length == 3 && GetWebMsg != null)
@@ -231,6 +248,7 @@ namespace SocketServer
                             {
                                 lock (_socketClients)
                                 {
+                                    client.Socket.Close();
                                     _socketClients.Remove(client.IpPort);
                                 }
                                 break;
@@ -382,6 +400,7 @@ namespace SocketServer
                         }
                         foreach (var d in pars)
                         {
+                            _socketClients[(string)d].Socket.Close();
                             _socketClients.Remove((string)d);
                         }
                     }
@@ -418,9 +437,9 @@ namespace SocketServer
             return Encoding.UTF8.GetBytes(responseBuilder.ToString());
         }
 
-        private RetValue AnalyzeClientData(byte[] recBytes, int length, int flag, byte[] Masking_key)
+        private RetValue AnalyzeClientData(Socket socket, byte[] recBytes, int length, int flag, byte[] Masking_key)
         {
-            RetValue retValue = new RetValue { flag = 0, retValue = "" };
+            RetValue retValue = new RetValue { flag = 0, retValue = "", rest = new byte[0] };
             if (flag == 0)
             {
                 ulong payload;
@@ -453,9 +472,9 @@ namespace SocketServer
                 }
                 else if (payload == 127)
                 {
-                    payload = (ulong)(recBytes[skip] << 24 | recBytes[skip] << 16 | recBytes[skip] << 8 | recBytes[skip] |
-                                     recBytes[skip] << 24 |
-                                     recBytes[skip] << 16 | recBytes[skip] << 8 | recBytes[skip + 1]);
+                    payload = (ulong)recBytes[skip] << 56 | (ulong)recBytes[skip + 1] << 48 | (ulong)recBytes[skip + 2] << 40 | (ulong)recBytes[skip + 3] << 32 |
+                                     (ulong)recBytes[skip + 4] << 24 |
+                                     (ulong)recBytes[skip + 5] << 16 | (ulong)recBytes[skip + 6] << 8 | recBytes[skip + 7];
                     skip += 8;
                 }
                 Buffer.BlockCopy(recBytes, skip, Masking_key, 0, 4);
@@ -466,9 +485,22 @@ namespace SocketServer
                     return retValue;
                 }
                 byte[] decoded = new byte[payload];
-                for (ulong i = 0; i < payload; i++)
+                int received = Math.Min(length - skip - 4, (int)payload);
+                Buffer.BlockCopy(recBytes, skip + 4, decoded, 0, received);
+                while (received < (int)payload)
                 {
-                    decoded[i] = recBytes[(ulong)(skip + 4) + i];
+                    int more = socket.Receive(decoded, received, (int)payload - received, SocketFlags.None);
+                    if (more == 0)
+                    {
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
+                    received += more;
+                }
+                int used = skip + 4 + (int)payload;
+                if (length > used)
+                {
+                    retValue.rest = new byte[length - used];
+                    Buffer.BlockCopy(recBytes, used, retValue.rest, 0, length - used);
                 }
                 for (ulong i = 0; i < payload; i++)
                 {
@@ -506,7 +538,7 @@ namespace SocketServer
                 ret[1] = (byte)bytesRaw.Length;
                 Buffer.BlockCopy(bytesRaw, 0, ret, 2, bytesRaw.Length);
             }
-            else if (bytesRaw.Length < 0xFFFF)
+            else if (bytesRaw.Length <= 0xFFFF)
             {
                 ret = new byte[bytesRaw.Length + 4];
                 ret[0] = 129;
@@ -514,6 +546,17 @@ namespace SocketServer
                 ret[2] = (byte)((bytesRaw.Length >> 8) & 255);
                 ret[3] = (byte)((bytesRaw.Length) & 255);
                 Buffer.BlockCopy(bytesRaw, 0, ret, 4, bytesRaw.Length);
+            }
+            else
+            {
+                ret = new byte[bytesRaw.Length + 10];
+                ret[0] = 129;
+                ret[1] = 127;
+                for (int i = 0; i < 8; i++)
+                {
+                    ret[9 - i] = (byte)(((long)bytesRaw.Length >> (8 * i)) & 255);
+                }
+                Buffer.BlockCopy(bytesRaw, 0, ret, 10, bytesRaw.Length);
             }
 
             return ret;
@@ -525,6 +568,8 @@ namespace SocketServer
             public string retValue { get; set; }
 
             public byte[] Masking_key { get; set; }
+
+            public byte[] rest { get; set; }
         }
 
 
