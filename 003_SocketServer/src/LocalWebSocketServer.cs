@@ -18,7 +18,7 @@ namespace SocketServer
 
         public static int StartServer() => _webSocketServer.StartServer();
         public static void SendMessageToWeb(string proID, string moduleID, string msg) => _webSocketServer.SendMessageToWeb(proID, moduleID, msg);
-        public static void SendMessageToClient(string proID, string moduleID, string msg) => _webSocketServer.SendMessageToCient(proID, moduleID, msg);
+        public static void SendMessageToClient(string proID, string moduleID, string msg) => _webSocketServer.SendMessageToClient(proID, moduleID, msg);
 
 
     }

@@ -171,8 +171,8 @@ namespace SocketServer
                                         moduleID = rets[1]
                                     };
                                     client.proModule.Add(proModule);
-                                    byte[] sendData22 = System.Text.Encoding.UTF8.GetBytes("LgClientOK");
-                                    client.Socket.Send(sendData22);
+                                    byte[] sendData = System.Text.Encoding.UTF8.GetBytes("LgClientOK");
+                                    client.Socket.Send(sendData);
                                 }
                             }
                             if (client.proModule.Count == 0)//无订阅则关闭这个连接
@@ -310,7 +310,7 @@ namespace SocketServer
             {
             }
         }
-        public void SendMessageToCient(string proID, string moduleID, string msg)
+        public void SendMessageToClient(string proID, string moduleID, string msg)
         {
             try
             {
@@ -328,8 +328,8 @@ namespace SocketServer
                                 {
                                     try
                                     {
-                                        byte[] sendData22 = System.Text.Encoding.UTF8.GetBytes(msg);
-                                        d.Value.Socket.Send(sendData22);
+                                        byte[] sendData = System.Text.Encoding.UTF8.GetBytes(msg);
+                                        d.Value.Socket.Send(sendData);
                                         break;
                                     }
                                     catch
@@ -353,7 +353,7 @@ namespace SocketServer
                 {
                     lock (_socketClients)
                     {
-                        ArrayList pars = new ArrayList();
+                        ArrayList removeKeys = new ArrayList();
                         foreach (var d in _socketClients)
                         {
                             if (!d.Value.IsWeb)
@@ -372,7 +372,7 @@ namespace SocketServer
                                         }
                                         catch
                                         {
-                                            pars.Add(d.Key);
+                                            removeKeys.Add(d.Key);
                                         }
                                     }
 
@@ -381,7 +381,7 @@ namespace SocketServer
                                 {
                                     if (d.Value.proModule.Count <= 0)
                                     {
-                                        pars.Add(d.Key);
+                                        removeKeys.Add(d.Key);
                                     }
                                     else
                                     {
@@ -391,14 +391,14 @@ namespace SocketServer
                                         }
                                         catch
                                         {
-                                            pars.Add(d.Key);
+                                            removeKeys.Add(d.Key);
                                         }
                                     }
 
                                 }
                             }
                         }
-                        foreach (var d in pars)
+                        foreach (var d in removeKeys)
                         {
                             _socketClients[(string)d].Socket.Close();
                             _socketClients.Remove((string)d);
