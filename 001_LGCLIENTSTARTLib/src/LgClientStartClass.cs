@@ -9,7 +9,7 @@ namespace LGCLIENTSTARTLib
     /// ComSourceInterfaces string names the event interface and ends in a double NUL, as that
     /// attribute requires.
     /// </summary>
-    [TypeLibType((short) 34), Guid("B94EBF17-D4AB-4A91-A298-008DDA8AEFB3"), ComSourceInterfaces("LGCLIENTSTARTLib._DLgClientStartEvents\0\0"), ClassInterface(ClassInterfaceType.None), ComImport]
+    [TypeLibType(TypeLibTypeFlags.FCanCreate | TypeLibTypeFlags.FControl), Guid("B94EBF17-D4AB-4A91-A298-008DDA8AEFB3"), ComSourceInterfaces("LGCLIENTSTARTLib._DLgClientStartEvents\0\0"), ClassInterface(ClassInterfaceType.None), ComImport]
     public class LgClientStartClass : _DLgClientStart, LgClientStart, _DLgClientStartEvents_Event
     {
         /// <summary>

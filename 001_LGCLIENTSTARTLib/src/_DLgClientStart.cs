@@ -5,11 +5,11 @@ namespace LGCLIENTSTARTLib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// This is a dispinterface (InterfaceType 2), so calls are routed by DispId rather than by
+    /// This is a dispinterface (InterfaceIsIDispatch), so calls are routed by DispId rather than by
     /// vtable slot. The DispIds must stay the same as in LgClientStartClass, or late-bound calls
     /// will reach the wrong member.
     /// </summary>
-    [Guid("A6615AF5-074F-4D46-9F6D-82887B86073F"), InterfaceType((short) 2), TypeLibType((short) 0x1010), ComImport]
+    [Guid("A6615AF5-074F-4D46-9F6D-82887B86073F"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable), ComImport]
     public interface _DLgClientStart
     {
         [DispId(-552), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]

@@ -16,7 +16,7 @@ namespace LGCLIENTSTARTLib
             IConnectionPoint point = null;
             // The bytes form the IID of the event source interface that FindConnectionPoint looks
             // up; if any byte changes, the lookup finds no matching connection point.
-            Guid g = new Guid(new byte[] { 0x31, 30, 0xab, 0x29, 0x11, 0xea, 0x16, 0x48, 0x8f, 0x33, 0xfc, 0x97, 0xb2, 0xce, 0x3e, 0x65 });
+            Guid g = new Guid(new byte[] { 0x31, 0x1e, 0xab, 0x29, 0x11, 0xea, 0x16, 0x48, 0x8f, 0x33, 0xfc, 0x97, 0xb2, 0xce, 0x3e, 0x65 });
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out point);
             this.m_ConnectionPoint = point;
             // The sink list is only created once a connection point has been found, so code that
