@@ -96,9 +96,7 @@ namespace AxLGCLIENTSTARTLib
             {
                 // The Int16 status code comes from the control and is passed back unchanged; its
                 // meaning is defined by the control.
-                System.Int16 returnValue = ocx.DecompressDir(srcPath, desPath);
-                
-                return returnValue;
+                return ocx.DecompressDir(srcPath, desPath);
             }
         }
 
@@ -110,9 +108,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.Int16 returnValue = ocx.NotifyService(lpvMessage);
-                
-                return returnValue;
+                return ocx.NotifyService(lpvMessage);
             }
         }
 
@@ -124,9 +120,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.Boolean returnValue = ocx.DetectService(service_name);
-                
-                return returnValue;
+                return ocx.DetectService(service_name);
             }
         }
 
@@ -138,9 +132,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.GetProductInfo(szPath);
-                
-                return returnValue;
+                return ocx.GetProductInfo(szPath);
             }
         }
 
@@ -152,9 +144,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.GetFileInfo(szPath);
-                
-                return returnValue;
+                return ocx.GetFileInfo(szPath);
             }
         }
 
@@ -166,9 +156,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.GetFileText(szPath);
-                
-                return returnValue;
+                return ocx.GetFileText(szPath);
             }
         }
 
@@ -200,9 +188,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.ApplyCount(strIpPort, strUser, strPID);
-                
-                return returnValue;
+                return ocx.ApplyCount(strIpPort, strUser, strPID);
             }
         }
 
@@ -218,9 +204,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.ReleaseUserCount(strIpPort, strUser, webUrl);
-                
-                return returnValue;
+                return ocx.ReleaseUserCount(strIpPort, strUser, webUrl);
             }
         }
 
@@ -236,9 +220,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.CheckValid(strIpPort, strPID);
-                
-                return returnValue;
+                return ocx.CheckValid(strIpPort, strPID);
             }
         }
 
@@ -253,9 +235,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.CheckOcx();
-                
-                return returnValue;
+                return ocx.CheckOcx();
             }
         }
 
@@ -267,9 +247,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.OnlineCheck(strIpPort, strUser, webUrl);
-                
-                return returnValue;
+                return ocx.OnlineCheck(strIpPort, strUser, webUrl);
             }
         }
 
@@ -281,9 +259,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.String returnValue = ocx.IniClientInfo(strIpPort, strUser);
-                
-                return returnValue;
+                return ocx.IniClientInfo(strIpPort, strUser);
             }
         }
 
@@ -298,9 +274,7 @@ namespace AxLGCLIENTSTARTLib
             }
             else
             {
-                System.Int16 returnValue = ocx.NotifyServiceForStop(lpvMessage);
-                
-                return returnValue;
+                return ocx.NotifyServiceForStop(lpvMessage);
             }
         }
 
